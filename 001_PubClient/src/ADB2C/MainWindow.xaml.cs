@@ -1,4 +1,5 @@
 using Microsoft.Identity.Client;
+using Microsoft.Identity.Client.Extensibility;
 using System;
 using System.IO;
 using System.Linq;

@@ -1,3 +1,4 @@
+using IdentityModel.Client;
 using IdentityModel.OidcClient;
 using IdentityModel.OidcClient.Browser;
 using PubClient.Brivinor.Models;
