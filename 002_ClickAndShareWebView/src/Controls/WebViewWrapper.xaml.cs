@@ -113,7 +113,7 @@ public partial class WebViewWrapper : UserControl, IComponentConnector
         try
         {
             var webview2Version = CoreWebView2Environment.GetAvailableBrowserVersionString();
-            webview2Version = StringUtils.ExtractString(webview2Version, "", " ")?.Trim();
+            webview2Version = StringUtils.ExtractString(webview2Version, "", " ", false, true)?.Trim();
             // A null or empty result falls through to NotInstalled.
             if (!string.IsNullOrEmpty(webview2Version))
             {
