@@ -192,7 +192,7 @@ namespace PubClient.Brivinor
         private async void LoadingClinics_LoadedAsync(object sender, RoutedEventArgs e)
         {
             List<Clinic> clinics = await ApiClient.GetClinicsAsync(_loginResult.AccessToken, _discoveryResponse.APIs.FirstOrDefault());
-            Clinics= new ObservableCollection<Clinic>(clinics);
+            Clinics = clinics == null ? null : new ObservableCollection<Clinic>(clinics);
             if (Clinics != null && Clinics.Count != 0)
             {
                 if (Clinics.Count > 1)
