@@ -21,11 +21,7 @@ namespace PubClient.Tests
         /// </summary>
         private static async Task<(T Result, Received Request)> ServeOnce<T>(int status, string answer, Func<DiscoveryInfo, Task<T>> call)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-
+            int port = FreePort();
             using var listener = new HttpListener();
             listener.Prefixes.Add($"http://127.0.0.1:{port}/");
             listener.Start();
@@ -44,6 +40,15 @@ namespace PubClient.Tests
             var result = await call(new DiscoveryInfo { Name = "third-party", Domain = $"http://127.0.0.1:{port}", Path = "/third-party/v2" })
                 .WaitAsync(TimeSpan.FromSeconds(20));
             return (result, await served.WaitAsync(TimeSpan.FromSeconds(20)));
+        }
+
+        private static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         [Fact]
@@ -77,13 +82,16 @@ namespace PubClient.Tests
         }
 
         [Fact]
-        public async Task FailingStatus_GivesNull()
+        public async Task FailingStatusOrNetworkError_GivesNull()
         {
             var (clinics, _) = await ServeOnce(500, "{}", api => ApiClient.GetClinicsAsync("token-1", api));
             var (pair, _) = await ServeOnce(403, "{}", api => ApiClient.PairWithClinicAsync(new PairRequest { AccountId = 9 }, "token-1", api));
+            // Nothing listens on the port, so the connection is refused.
+            var unreachable = new DiscoveryInfo { Name = "third-party", Domain = $"http://127.0.0.1:{FreePort()}", Path = "/third-party/v2" };
 
             Assert.Null(clinics);
             Assert.Null(pair);
+            Assert.Null(await ApiClient.PairWithClinicAsync(new PairRequest { AccountId = 9 }, "token-1", unreachable));
         }
     }
 }

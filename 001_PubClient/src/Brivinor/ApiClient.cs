@@ -18,8 +18,7 @@ namespace PubClient.Brivinor
         {
             try
             {
-                // A new HttpClient is created on every call and never disposed.
-                var client = new HttpClient()
+                using var client = new HttpClient()
                 {
                     BaseAddress = new Uri(App.Current.appConfig.BrivinorApiBaseUri + "/api/third-party/v2/")
                 };
@@ -34,7 +33,7 @@ namespace PubClient.Brivinor
                 query["version"] = "2";
                 uriBuilder.Query = query.ToString();
 
-                var response = await client.GetAsync(uriBuilder.Uri);
+                using var response = await client.GetAsync(uriBuilder.Uri);
                 if (response.IsSuccessStatusCode)
                 {
                     return JsonSerializer.Deserialize<DiscoveryResponse>(await response.Content.ReadAsStringAsync());
@@ -59,7 +58,7 @@ namespace PubClient.Brivinor
         {
             try
             {
-                var client = new HttpClient { BaseAddress = new Uri(discoveryInfo.Domain) };
+                using var client = new HttpClient { BaseAddress = new Uri(discoveryInfo.Domain) };
 
                 client.DefaultRequestHeaders.Accept.Clear();
                 client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -68,7 +67,7 @@ namespace PubClient.Brivinor
                 // discoveryInfo.Path is joined to Domain as a relative URI; a leading "/" in Path
                 // makes it replace any path already in Domain.
                 var requestUri = new Uri(client.BaseAddress, discoveryInfo.Path + "/related-accounts");
-                var response = await client.GetAsync(requestUri);
+                using var response = await client.GetAsync(requestUri);
 
                 if (response.IsSuccessStatusCode)
                 {
@@ -91,33 +90,40 @@ namespace PubClient.Brivinor
         }
 
         /// <summary>
-        /// Unlike the two calls above, this one has no try/catch, so network errors reach the
-        /// caller, and a failed status returns null.
+        /// Like the two calls above, a network error or a failed status returns null.
         /// </summary>
         public static async Task<PairResponse> PairWithClinicAsync(
             PairRequest request,
             string accessToken,
             DiscoveryInfo discoveryInfo)
         {
-            var client = new HttpClient { BaseAddress = new Uri(discoveryInfo.Domain) };
-
-            client.DefaultRequestHeaders.Accept.Clear();
-            client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-            client.SetBearerToken(accessToken);
-
-            var options = new JsonSerializerOptions() { WriteIndented = true };
-            var data = new StringContent(JsonSerializer.Serialize(request, options), Encoding.UTF8, "application/json");
-            var requestUri = new Uri(client.BaseAddress, discoveryInfo.Path + "/pair-account");
-            // Pairing uses PUT, and the body is the indented JSON form of the request.
-            var response = await client.PutAsync(requestUri, data);
-            PairResponse? result = null;
-
-            if (response.IsSuccessStatusCode)
+            try
             {
-                result = JsonSerializer.Deserialize<PairResponse>(await response.Content.ReadAsStringAsync());
-            }
+                using var client = new HttpClient { BaseAddress = new Uri(discoveryInfo.Domain) };
 
-            return result;
+                client.DefaultRequestHeaders.Accept.Clear();
+                client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+                client.SetBearerToken(accessToken);
+
+                var options = new JsonSerializerOptions() { WriteIndented = true };
+                var data = new StringContent(JsonSerializer.Serialize(request, options), Encoding.UTF8, "application/json");
+                var requestUri = new Uri(client.BaseAddress, discoveryInfo.Path + "/pair-account");
+                // Pairing uses PUT, and the body is the indented JSON form of the request.
+                using var response = await client.PutAsync(requestUri, data);
+                PairResponse? result = null;
+
+                if (response.IsSuccessStatusCode)
+                {
+                    result = JsonSerializer.Deserialize<PairResponse>(await response.Content.ReadAsStringAsync());
+                }
+
+                return result;
+            }
+            catch (Exception ie)
+            {
+                Utils.Log("ERROR: " + ie.Message);
+                return null;
+            }
         }
     }
 }
