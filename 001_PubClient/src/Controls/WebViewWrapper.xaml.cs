@@ -79,7 +79,7 @@ namespace PubClient.Controls
             worker.DoWork += (s, x) =>
             {
                 // An exception other than WebView2RuntimeNotFoundException ends DoWork; the
-                // completed handler still runs and writes back the status read before the check.
+                // completed handler still runs and sees it in its Error.
                 rutimeCheckResult = CheckRuntimeInstalled();
                 // Sleep for a while for a "Feel" of checking
                 Thread.Sleep(1000);
@@ -87,8 +87,9 @@ namespace PubClient.Controls
             worker.RunWorkerCompleted += (s, ar) =>
             {
                 // Changing this value swaps the ContentTemplate through the XAML triggers;
-                // Installed creates the WebView2 control.
-                RuntimeInstalled = rutimeCheckResult;
+                // Installed creates the WebView2 control. A check that threw shows the install
+                // prompt.
+                RuntimeInstalled = ar.Error == null ? rutimeCheckResult : RuntimeStatus.NotInstalled;
             };
             worker.RunWorkerAsync();
         }
@@ -148,8 +149,8 @@ namespace PubClient.Controls
         }
 
         /// <summary>
-        /// Returns true once the installer process exits, whatever its exit code; failures come
-        /// back as exceptions wrapping the cause.
+        /// Returns true once the installer process exits with code 0, false with any other code;
+        /// failures come back as exceptions wrapping the cause.
         /// </summary>
         public static async Task<bool> DownloadAndInstallAsync(bool silentInstall = true, string? installerPath = null, CancellationToken cancellationToken = default)
         {
@@ -160,13 +161,12 @@ namespace PubClient.Controls
                 installerPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + "-WebView2Installer.exe");
                 // A fresh random name per call keeps concurrent or repeated downloads from writing
                 // to the same file.
-                var installerStream = new FileStream(installerPath, FileMode.Create, FileAccess.Write);
+                using var installerStream = new FileStream(installerPath, FileMode.Create, FileAccess.Write);
                 try
                 {
                     Utils.Log("Downloading WebView Runtime Installer.");
-                    // The response status isn't checked; whatever body comes back is written as
-                    // the installer.
                     var response = await HttpClient.GetAsync(DownloadLink, cancellationToken);
+                    response.EnsureSuccessStatusCode();
                     await response.Content.CopyToAsync(installerStream, cancellationToken);
                     installerStream.Close();
                 }
@@ -188,15 +188,14 @@ namespace PubClient.Controls
                     UseShellExecute = true
                 };
 
-                var installProcess = Process.Start(install);
+                using var installProcess = Process.Start(install);
                 await installProcess!.WaitForExitAsync(cancellationToken);
+                return installProcess.ExitCode == 0;
             }
             catch (Exception ex)
             {
                 throw new Exception("Cannot run installer", ex);
             }
-
-            return true;
         }
 
         private void WebView2Control_Loaded(object sender, RoutedEventArgs e)
@@ -206,15 +205,21 @@ namespace PubClient.Controls
         }
 
         /// <summary>
-        /// async void: an exception from the download or install is not caught here.
+        /// async void: a failed download or install is caught here and shows the install prompt
+        /// again.
         /// </summary>
         private async void InstallRuntime_Loaded(object sender, RoutedEventArgs e)
         {
-            var result = await DownloadAndInstallAsync();
-            if (result)
+            try
             {
-                // Installation success, valid.
-                RuntimeInstalled = RuntimeStatus.Installed;
+                var result = await DownloadAndInstallAsync();
+                // Installation success, valid; an installer that failed shows the prompt again.
+                RuntimeInstalled = result ? RuntimeStatus.Installed : RuntimeStatus.NotInstalled;
+            }
+            catch (Exception ex)
+            {
+                Utils.Log("ERROR: " + ex.Message);
+                RuntimeInstalled = RuntimeStatus.NotInstalled;
             }
         }
     }
