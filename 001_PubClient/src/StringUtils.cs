@@ -44,7 +44,7 @@ namespace PubClient
                 return returnDelimiters ? source.Substring(at1) : source.Substring(at1 + beginDelim.Length);
             }
 
-            return at1 > -1 && at2 > 1
+            return at1 > -1 && at2 > -1
                 ? returnDelimiters
                     ? source.Substring(at1, at2 - at1 + endDelim.Length)
                     : source.Substring(at1 + beginDelim.Length, at2 - at1 - beginDelim.Length)

@@ -55,7 +55,7 @@ namespace ClickAndShareWebView.Helper
             // Because the end search starts after the begin delimiter, endIndex is always at least
             // the begin delimiter's length whenever it is found. For example, "[a]" with "[" and
             // "]" gives endIndex 2, and the result is "a".
-            if (beginIndex > -1 && endIndex > 1)
+            if (beginIndex > -1 && endIndex > -1)
             {
                 return returnDelimiters
                     ? source.Substring(beginIndex, endIndex - beginIndex + endDelim.Length)
