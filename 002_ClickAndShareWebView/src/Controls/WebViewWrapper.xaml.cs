@@ -72,7 +72,8 @@ public partial class WebViewWrapper : UserControl, IComponentConnector
         ((PresentationSource)sender!).ContentRendered -= WebViewWrapperControl_ContentRendered;
 
         // Written by the worker thread but copied into the dependency property only in
-        // RunWorkerCompleted. That handler runs back on the UI thread that owns the control.
+        // RunWorkerCompleted. That handler runs back on the UI thread that owns the control, and
+        // a check that threw gives NotInstalled.
         var runtimeCheckResult = RuntimeInstalled;
         var worker = new BackgroundWorker();
 
@@ -85,7 +86,7 @@ public partial class WebViewWrapper : UserControl, IComponentConnector
 
         worker.RunWorkerCompleted += (object s, RunWorkerCompletedEventArgs e) =>
         {
-            RuntimeInstalled = runtimeCheckResult;
+            RuntimeInstalled = e.Error == null ? runtimeCheckResult : RuntimeStatus.NotInstalled;
         };
         
         worker.RunWorkerAsync();
@@ -158,6 +159,7 @@ public partial class WebViewWrapper : UserControl, IComponentConnector
             try
             {
                 using var response = await HttpClient.GetAsync(DownloadLink, cancellationToken);
+                response.EnsureSuccessStatusCode();
                 await response.Content.CopyToAsync(installerStream, cancellationToken);
                 installerStream.Close();
             }
@@ -173,7 +175,7 @@ public partial class WebViewWrapper : UserControl, IComponentConnector
         {
             // The runas verb with shell execute requests elevation. Declining the prompt throws,
             // which surfaces as "Cannot run installer".
-            Process process = Process.Start(new ProcessStartInfo()
+            using Process process = Process.Start(new ProcessStartInfo()
             {
                 FileName = installerPath,
                 Arguments = $"{(silentInstall ? "/silent " : "")}/install",
@@ -185,14 +187,13 @@ public partial class WebViewWrapper : UserControl, IComponentConnector
                 // asynchronously wait for exit, allowing the UI to update during install
                 await process.WaitForExitAsync(cancellationToken);
             }
+            // True means the installer exited with code 0.
+            return process?.ExitCode == 0;
         }
         catch (Exception e)
         {
             throw new Exception("Cannot run installer", e);
         }
-
-        // True means no exception occurred. The installer's exit code is not inspected.
-        return true;
     }
 
     private void WebView2Control_Loaded(object sender, RoutedEventArgs e)
@@ -205,13 +206,18 @@ public partial class WebViewWrapper : UserControl, IComponentConnector
     }
 
     /// <summary>
-    /// On success the status becomes Installed, which swaps in the WebView2 template.
+    /// On success the status becomes Installed, which swaps in the WebView2 template. A failed
+    /// download or install shows the install prompt again.
     /// </summary>
     private async void InstallRuntime_Loaded(object sender, RoutedEventArgs e)
     {
-        if (await DownloadAndInstallAsync())
+        try
         {
-            RuntimeInstalled = RuntimeStatus.Installed;
+            RuntimeInstalled = await DownloadAndInstallAsync() ? RuntimeStatus.Installed : RuntimeStatus.NotInstalled;
+        }
+        catch (Exception)
+        {
+            RuntimeInstalled = RuntimeStatus.NotInstalled;
         }
     }
 }
