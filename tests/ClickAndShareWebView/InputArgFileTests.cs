@@ -37,6 +37,7 @@ public class InputArgFileTests
         Assert.Equal("crown", (string?)input.CaseMetadata["caseType"]);
         Assert.Equal(("P-1", "Ada", "Lovelace", "female"), (input.Patient.Id, input.Patient.FirstName, input.Patient.LastName, input.Patient.Sex));
         Assert.Equal(new EFileType?[] { EFileType.Mesh, EFileType.CBCT }, input.Data.Select(group => group.Metadata.Type));
+        Assert.Contains("\"type\":\"CBCT\"", JsonConvert.SerializeObject(input.Data[1].Metadata));
         Assert.Equal("2026-01-02", input.Data[0].Metadata.CaseDate);
         Assert.Equal("300", input.Data[1].Metadata.Number);
         Assert.True(input.Data[1].Metadata.DeleteOnFinish);
