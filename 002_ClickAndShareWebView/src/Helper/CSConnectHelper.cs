@@ -135,9 +135,8 @@ namespace ClickAndShareWebView.Helper
             {
                 ProcessStartInfo processStartInfo = new(CSConnectPluginExePath);
                     
-                // The path is passed unquoted, so a path containing spaces would reach the
-                // connector as several arguments.
-                processStartInfo.Arguments = xmlFilePath;
+                // The path is passed as one argument, even when it contains spaces.
+                processStartInfo.ArgumentList.Add(xmlFilePath);
                 // prod hide window
                 processStartInfo.UseShellExecute = false;
                 // CreateNoWindow only takes effect because UseShellExecute is false.
