@@ -497,7 +497,7 @@ namespace ClickAndShareWebView
 
         private void WebViewReceiveReferralSharingInfoMessage(CoreWebView2 webViewCore)
         {
-            if (_inputArgFile.Patient is not null)
+            if (_inputArgFile?.Patient is not null)
             {
                 var message = new Message<object>()
                 {
