@@ -71,7 +71,7 @@ public static class DataCollectorHelper
                     foreach (string file in inputFile.Files)
                     {
                         // File type sent to DataCollector: only accept "dcm" or "public" files (i.e. CBCT file and ScanData file)
-                        string fileType = file.Substring(file.Length - 4, 4).Equals(".dcm") ? kDcm : "public";
+                        string fileType = file.Substring(file.Length - 4, 4).Equals(".dcm", StringComparison.OrdinalIgnoreCase) ? kDcm : "public";
                         // Referral sharing sends only .dcm files. Partner sharing sends every
                         // file.
                         if (!caseInfo.IsReferralSharing || fileType.Equals(kDcm))
