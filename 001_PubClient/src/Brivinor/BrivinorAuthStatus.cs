@@ -1,6 +1,3 @@
-using Microsoft.Win32;
-using System.Windows;
-
 namespace PubClient.Brivinor
 {
     /// <summary>
