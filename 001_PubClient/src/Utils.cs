@@ -104,10 +104,10 @@ namespace PubClient
         //
         public static string GetWebViewCachePath()
         {
-            var aprogramDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+            var programDataPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
             // A null appConfig leaves the folder segment and the registry path null; the registry
             // lookup then fails and falls back to the default.
-            var defaultAppDataPath = $@"{aprogramDataPath}\{App.Current.appConfig?.AppDataFolder}";
+            var defaultAppDataPath = $@"{programDataPath}\{App.Current.appConfig?.AppDataFolder}";
             return GetFromRegistryKey(App.Current.appConfig?.TrophyRegistryKeyPath,
                 App.Current.appConfig?.AppDataPathKey,
                 defaultAppDataPath) + @"\CSWebView";

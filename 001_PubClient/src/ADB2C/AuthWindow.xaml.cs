@@ -16,7 +16,7 @@ namespace PubClient.ADB2C
         private readonly Uri _redirectUri;
         private readonly TaskCompletionSource<Uri> _taskCompletionSource;
         private readonly CancellationToken _cancellationToken;
-        private CancellationTokenRegistration _token;
+        private CancellationTokenRegistration _cancellationRegistration;
 
         public AuthWindow(Uri authorizationUri, Uri redirectUri, TaskCompletionSource<Uri> taskCompletionSource, CancellationToken cancellationToken)
         {
@@ -38,7 +38,7 @@ namespace PubClient.ADB2C
         /// </summary>
         private async void WebViewWrapper_WebView2Loaded(object sender, EventArgs e)
         {
-            _token = _cancellationToken.Register(() =>
+            _cancellationRegistration = _cancellationToken.Register(() =>
             {
                 // SetCanceled throws if the task has already finished; on a normal close,
                 // disposing the registration in Window_Closed stops this callback from running.
@@ -118,7 +118,7 @@ namespace PubClient.ADB2C
             // Closing the window by hand leaves the task unfinished, so this turns it into a
             // cancel; the library reports that as "authentication_canceled".
             _taskCompletionSource.TrySetCanceled();
-            _token.Dispose();
+            _cancellationRegistration.Dispose();
         }
     }
 

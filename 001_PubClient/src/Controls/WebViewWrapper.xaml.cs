@@ -71,7 +71,7 @@ namespace PubClient.Controls
             ((PresentationSource)sender).ContentRendered -= WebViewWrapperControl_ContentRendered;
 
             // Prevent async void function & Exception to be thown outside
-            RuntimeStatus rutimeCheckResult = RuntimeInstalled;
+            RuntimeStatus runtimeCheckResult = RuntimeInstalled;
 
             // The check runs off the UI thread; the result is written back in RunWorkerCompleted,
             // which runs on the thread that started the worker, as the dependency property needs.
@@ -80,7 +80,7 @@ namespace PubClient.Controls
             {
                 // An exception other than WebView2RuntimeNotFoundException ends DoWork; the
                 // completed handler still runs and sees it in its Error.
-                rutimeCheckResult = CheckRuntimeInstalled();
+                runtimeCheckResult = CheckRuntimeInstalled();
                 // Sleep for a while for a "Feel" of checking
                 Thread.Sleep(1000);
             };
@@ -89,7 +89,7 @@ namespace PubClient.Controls
                 // Changing this value swaps the ContentTemplate through the XAML triggers;
                 // Installed creates the WebView2 control. A check that threw shows the install
                 // prompt.
-                RuntimeInstalled = ar.Error == null ? rutimeCheckResult : RuntimeStatus.NotInstalled;
+                RuntimeInstalled = ar.Error == null ? runtimeCheckResult : RuntimeStatus.NotInstalled;
             };
             worker.RunWorkerAsync();
         }
