@@ -22,7 +22,7 @@ namespace PubClient
         {
             // The path is set only here, so the callbacks and GetRefreshTokenFromCache depend on
             // EnableSerialization being called first.
-            CacheFilePath = Utils.GetLanterixSsoDataDir() + ("ADB2CPubClient.msalcache.bin3");
+            CacheFilePath = Utils.GetLanterixSsoDataDir() + "ADB2CPubClient.msalcache.bin3";
             tokenCache.SetBeforeAccess(BeforeAccessNotification);
             tokenCache.SetAfterAccess(AfterAccessNotification);
         }

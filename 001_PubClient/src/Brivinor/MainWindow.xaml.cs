@@ -132,8 +132,7 @@ namespace PubClient.Brivinor
                 {
                     FrontChannelExtraParameters = new IdentityModel.Client.Parameters() { { "loginPage", "brivinor_app_login.jsp" } }
                 };
-                LoginResult loginResult = await oidcClient.LoginAsync(loginRequest);
-                _loginResult = loginResult;
+                _loginResult = await oidcClient.LoginAsync(loginRequest);
             }
             catch (Exception ex)
             {

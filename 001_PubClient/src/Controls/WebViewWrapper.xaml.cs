@@ -104,7 +104,7 @@ namespace PubClient.Controls
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
             // Exit code 5 tells the calling application the user declined the runtime install.
-            App.Current.Shutdown(5);
+            App.Current.Shutdown((int)AuthExitCode.OPERATION_CANCELED);
         }
 
         /// <summary>
