@@ -189,7 +189,7 @@ namespace ClickAndShareWebView
 
             // The portal URL comes from the registry when set, otherwise from settings. The
             // trailing slash is trimmed so "/services" and "?lng=" can be appended directly.
-            _baseUrl = RegistryKeyHelper.GetFromRegisteryKey(_settings?.RegistryKeyPath + "\\ClickAndShare", "Url", _settings?.Url)?.TrimEnd('/');
+            _baseUrl = RegistryKeyHelper.GetFromRegistryKey(_settings?.RegistryKeyPath + "\\ClickAndShare", "Url", _settings?.Url)?.TrimEnd('/');
             webView.CoreWebView2.Settings.AreDevToolsEnabled = _settings.ShowDevTools;
 
             if (_settings.ShowDevTools == true)
@@ -207,7 +207,7 @@ namespace ClickAndShareWebView
         public static string GetUDFPath()
         {
             var commonApplicationData = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            var path = RegistryKeyHelper.GetFromRegisteryKey(_settings?.RegistryKeyPath, _settings?.AppDataPathKey, commonApplicationData + "\\" + _settings?.AppDataFolder);
+            var path = RegistryKeyHelper.GetFromRegistryKey(_settings?.RegistryKeyPath, _settings?.AppDataPathKey, commonApplicationData + "\\" + _settings?.AppDataFolder);
             return path + "\\" + _settings?.CSWebViewFolder;
         }
 
@@ -459,15 +459,15 @@ namespace ClickAndShareWebView
         private void WebViewReceiveSendMesh(Message<object> message, CoreWebView2 webViewCore)
         {
             var sendMeshInfo = JsonConvert.DeserializeObject<SendMeshPayload>(message?.payload?.ToString() ?? string.Empty);
-            var commonApplicationData = GetUDFPath();
+            var udfPath = GetUDFPath();
 
-            CreateDirectory(commonApplicationData + "/temp");
+            CreateDirectory(udfPath + "/temp");
             // The timestamp has one-second resolution, so two sends within the same second share a
             // file name.
-            string path = commonApplicationData + "/temp/cs_connect_plugin_" + DateTime.Now.ToString("yyyy_MM_dd_H_mm_ss") + ".xml";
+            string path = udfPath + "/temp/cs_connect_plugin_" + DateTime.Now.ToString("yyyy_MM_dd_H_mm_ss") + ".xml";
             CSConnectHelper.CreateXml(path, _inputArgFile?.Patient, _meshFile, sendMeshInfo?.lab, sendMeshInfo?.token, _logger);
-            string csConnectPluginInstallDir = RegistryKeyHelper.GetFromRegisteryKey(_settings?.CSConnectPluginRegistryKeyPath, _settings?.CsConnectPluginInstallDirKey, null) ?? "";
-            string target = RegistryKeyHelper.GetFromRegisteryKey(_settings?.CSConnectPluginRegistryKeyPath, _settings?.CsConnectPluginTargetKey, null) ?? "";
+            string csConnectPluginInstallDir = RegistryKeyHelper.GetFromRegistryKey(_settings?.CSConnectPluginRegistryKeyPath, _settings?.CsConnectPluginInstallDirKey, null) ?? "";
+            string target = RegistryKeyHelper.GetFromRegistryKey(_settings?.CSConnectPluginRegistryKeyPath, _settings?.CsConnectPluginTargetKey, null) ?? "";
             // The plugin path is the install directory plus the target, concatenated as-is; both
             // come from the registry and default to empty.
             int? exitCode = CSConnectHelper.CallProcess(path, csConnectPluginInstallDir + target, _logger);

@@ -129,11 +129,11 @@ namespace ClickAndShareWebView.Helper
         /// Runs the connector with the XML path as its argument and blocks until it exits. Returns
         /// the exit code, or -4 when the process could not start or run.
         /// </summary>
-        public static int? CallProcess(string xmlFilePath, string CSConnectPluginExePath, ILogger<MainWindow> logger)
+        public static int? CallProcess(string xmlFilePath, string csConnectPluginExePath, ILogger<MainWindow> logger)
         {
             try
             {
-                ProcessStartInfo processStartInfo = new(CSConnectPluginExePath);
+                ProcessStartInfo processStartInfo = new(csConnectPluginExePath);
                     
                 // The path is passed as one argument, even when it contains spaces.
                 processStartInfo.ArgumentList.Add(xmlFilePath);

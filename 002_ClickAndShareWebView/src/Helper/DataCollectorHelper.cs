@@ -56,7 +56,7 @@ public static class DataCollectorHelper
                 {
                     // With empty settings the path becomes a lone "\". The lookup then simply
                     // falls back to "".
-                    dataCollectorPort = RegistryKeyHelper.GetFromRegisteryKey($@"{settings?.RegistryKeyPath}\{settings?.DataCollectorKey}", settings?.DataCollectorPortKey, "");
+                    dataCollectorPort = RegistryKeyHelper.GetFromRegistryKey($@"{settings?.RegistryKeyPath}\{settings?.DataCollectorKey}", settings?.DataCollectorPortKey, "");
                 }
                 if (string.IsNullOrEmpty(dataCollectorPort))
                 {

@@ -15,15 +15,15 @@ namespace ClickAndShareWebView.Helper
         /// <param name="key">Key name</param>
         /// <param name="defaultValue">Default value</param>
         /// <returns>String value or def if not found</returns>
-        public static string GetFromRegisteryKey(string registryKeyPath, string key, string defaultValue)
+        public static string GetFromRegistryKey(string registryKeyPath, string key, string defaultValue)
         {
             try
             {
-                using (var sk1 = Registry.LocalMachine.OpenSubKey(registryKeyPath))
+                using (var subKey = Registry.LocalMachine.OpenSubKey(registryKeyPath))
                 {
                     // A non-string value, such as a DWORD, fails the cast and gives null, which
                     // then becomes the default.
-                    var value = sk1?.GetValue(key) as string;
+                    var value = subKey?.GetValue(key) as string;
                     // A whitespace-only value is treated as missing.
                     if (string.IsNullOrWhiteSpace(value))
                     {
