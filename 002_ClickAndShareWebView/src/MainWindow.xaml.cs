@@ -223,7 +223,7 @@ namespace ClickAndShareWebView
 
             if (message is null) return;
             _logger.Log(LogLevel.Information, "post message received with {action} action", message.action);
-            var webViewCore = ((CoreWebView2)sender);
+            var webViewCore = (CoreWebView2)sender;
             switch (message.action)
             {
                 case EAction.Initials:
@@ -490,7 +490,7 @@ namespace ClickAndShareWebView
             var message = new Message<object>()
             {
                 action = EAction.ApplicationInfo,
-                payload = new ApplicationInfoPayload() { SharingMode = _inputArgFile != null ? (ESharingMode)_inputArgFile.SharingMode : default(ESharingMode) }
+                payload = new ApplicationInfoPayload() { SharingMode = _inputArgFile != null ? _inputArgFile.SharingMode : default(ESharingMode) }
             };
             webViewCore.PostWebMessageAsJson(JsonConvert.SerializeObject(message));
         }

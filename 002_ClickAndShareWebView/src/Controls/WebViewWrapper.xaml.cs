@@ -8,7 +8,6 @@ using System.Net.Http;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Markup;
 using System.Windows.Media;
 
 namespace ClickAndShareWebView.Controls;
@@ -29,7 +28,7 @@ public enum RuntimeStatus
 /// <summary>
 /// Interaction logic for WebViewWrapper.xaml
 /// </summary>
-public partial class WebViewWrapper : UserControl, IComponentConnector
+public partial class WebViewWrapper : UserControl
 {
     /// <summary>
     /// Static, so every instance and every download reuses one client.
@@ -50,7 +49,7 @@ public partial class WebViewWrapper : UserControl, IComponentConnector
         get => (RuntimeStatus)GetValue(RuntimeInstalledProperty);
         set => SetValue(RuntimeInstalledProperty, value);
     }
-    public WebViewWrapper() : base()
+    public WebViewWrapper()
     {
         InitializeComponent();
 
@@ -100,7 +99,7 @@ public partial class WebViewWrapper : UserControl, IComponentConnector
 
     private void CancelButton_Click(object sender, RoutedEventArgs e)
     {
-        (App.Current as App)!.ShutdownApp(EExitCode.OperationCancelled);
+        App.Current.ShutdownApp(EExitCode.OperationCancelled);
     }
 
     /// <summary>
