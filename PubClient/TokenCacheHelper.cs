@@ -75,14 +75,14 @@ namespace PubClient
                     try
                     {
                         var fileBytes = File.ReadAllBytes(CacheFilePath);
-                        var enData = ProtectedData.Unprotect(fileBytes, null, DataProtectionScope.CurrentUser);
-                        var enString = Encoding.UTF8.GetString(enData);
+                        var cacheData = ProtectedData.Unprotect(fileBytes, null, DataProtectionScope.CurrentUser);
+                        var cacheJson = Encoding.UTF8.GetString(cacheData);
                         // de-serialize the cache
-                        if (!string.IsNullOrEmpty(enString))
+                        if (!string.IsNullOrEmpty(cacheJson))
                         {
                             // This reads the MSAL V3 JSON layout directly: RefreshToken is an
                             // object keyed by cache id, and each entry holds a "secret".
-                            var jsonData = JsonNode.Parse(enString).AsObject();
+                            var jsonData = JsonNode.Parse(cacheJson).AsObject();
 
                             // get secret from cache
                             if (jsonData != null && jsonData.ContainsKey("RefreshToken"))

@@ -46,9 +46,9 @@ namespace PubClient.Brivinor
                     return null;
                 }
             }
-            catch (Exception ie)
+            catch (Exception ex)
             {
-                Utils.Log("ERROR: " + ie.Message);
+                Utils.Log("ERROR: " + ex.Message);
                 return null;
             }
         }
@@ -82,9 +82,9 @@ namespace PubClient.Brivinor
                     return null;
                 }
             }
-            catch (Exception ie)
+            catch (Exception ex)
             {
-                Utils.Log("ERROR: " + ie.Message);
+                Utils.Log("ERROR: " + ex.Message);
                 return null;
             }
         }
@@ -119,9 +119,9 @@ namespace PubClient.Brivinor
 
                 return result;
             }
-            catch (Exception ie)
+            catch (Exception ex)
             {
-                Utils.Log("ERROR: " + ie.Message);
+                Utils.Log("ERROR: " + ex.Message);
                 return null;
             }
         }
