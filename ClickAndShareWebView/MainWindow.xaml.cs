@@ -154,9 +154,9 @@ namespace ClickAndShareWebView
                 Thread.CurrentThread.CurrentCulture = cultureInfo;
                 Thread.CurrentThread.CurrentUICulture = cultureInfo;
             }
-            catch (IOException IoEx)
+            catch (IOException ioEx)
             {
-                _logger.LogError("Translation file not found: {}", IoEx.Message);
+                _logger.LogError("Translation file not found: {}", ioEx.Message);
 
                 Thread.CurrentThread.CurrentCulture = defaultLanguage;
                 Thread.CurrentThread.CurrentUICulture = defaultLanguage;
@@ -181,11 +181,11 @@ namespace ClickAndShareWebView
 
             WebView2 webView = (WebView2)sender;  // Get the webview that raised the event
                                                   // Make sure the Environment is ready to use
-            string UDFPath = GetUDFPath();
+            string udfPath = GetUDFPath();
             // Uses a shared user data folder under program data, not the per-user default, so
             // browser state persists in one place for all runs.
-            CoreWebView2Environment cwv = await CoreWebView2Environment.CreateAsync(null, UDFPath, new CoreWebView2EnvironmentOptions(null, _language));
-            await webView.EnsureCoreWebView2Async(cwv);
+            CoreWebView2Environment environment = await CoreWebView2Environment.CreateAsync(null, udfPath, new CoreWebView2EnvironmentOptions(null, _language));
+            await webView.EnsureCoreWebView2Async(environment);
 
             // The portal URL comes from the registry when set, otherwise from settings. The
             // trailing slash is trimmed so "/services" and "?lng=" can be appended directly.
